@@ -1,0 +1,137 @@
+using ConfigMgrPortalInstaller.Database;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using ConfigMgrPortalInstaller.Events;
+
+namespace ConfigMgrPortalInstaller.Attributes
+{
+    /// <summary>
+    /// Base for rules that query SQL Server using credentials read by property name from ViewModel;
+    /// each query opens a new connection, which Dispose releases.
+    /// </summary>
+    public abstract class SqlValidationRuleAttribute : AsyncValidationAttribute, IDisposable
+    {
+        public string UseWindowsAuthPropertyName { get; set; }
+
+        public string UserNamePropertyName { get; set; }
+
+        public string PasswordPropertyName { get; set; }
+
+        public string SqlServerProperyName { get; set; }
+
+        public string DatabaseNamePropertyName { get; set; }
+
+        private Boolean _windowsAuthValue;
+        private String _sqlServer;
+        private String _userName;
+        private String _password;
+
+        public string ConnectionString
+        {
+            get
+            {
+                // All four property names must be set and must exist on ViewModel, or reflection
+                // throws here.
+                _windowsAuthValue = (bool)this.ViewModel.GetType().GetProperty(this.UseWindowsAuthPropertyName).GetValue(this.ViewModel);
+                _sqlServer = (string)this.ViewModel.GetType().GetProperty(this.SqlServerProperyName).GetValue(this.ViewModel);
+                _userName = (string)this.ViewModel.GetType().GetProperty(this.UserNamePropertyName).GetValue(this.ViewModel);
+                _password = (string)this.ViewModel.GetType().GetProperty(this.PasswordPropertyName).GetValue(this.ViewModel);
+
+                // The values are inserted into the string without escaping, so a ";" in a password
+                // changes how the string is parsed.
+                return _windowsAuthValue ? 
+                    $@"Data Source={_sqlServer};Initial Catalog={this.DatabaseName};Integrated Security=SSPI;" :
+                    $@"Data Source={_sqlServer};Initial Catalog={this.DatabaseName};User ID={_userName};Password={_password}";
+
+            }
+        }
+
+        public string DatabaseName
+        {
+            get
+            {
+                return (string)this.ViewModel.GetType().GetProperty(this.DatabaseNamePropertyName).GetValue(this.ViewModel);
+            }
+        }
+        
+        public int ExecuteNonQuery(string query)
+        {
+            this.SetupQuery(query);
+
+            return _sqlCommand.ExecuteNonQuery();
+        }
+
+        public SqlDataReader GetReader(string query)
+        {
+            this.SetupQuery(query);
+
+            return _sqlCommand.ExecuteReader();
+        }
+
+        /// <summary>
+        /// The parameters are added after SetupQuery has already opened the connection.
+        /// </summary>
+        public SqlDataReader GetReader(string query, params SqlParameter[] parameters)
+        {
+            this.SetupQuery(query);
+            _sqlCommand.Parameters.AddRange(parameters);
+
+            return _sqlCommand.ExecuteReader();
+        }
+
+        public object ExecuteScalar(string query)
+        {
+            this.SetupQuery(query);
+
+            return _sqlCommand.ExecuteScalar();
+        }
+
+        public object ExecuteScalar(string query, params SqlParameter[] parameters)
+        {
+            this.SetupQuery(query);
+            _sqlCommand.Parameters.AddRange(parameters);
+
+            return _sqlCommand.ExecuteScalar();
+        }
+
+        /// <summary>
+        /// Each call replaces the previous connection and command without disposing them.
+        /// </summary>
+        private void SetupQuery(string query)
+        {
+            _connection = new SqlConnection(this.ConnectionString);
+            _sqlCommand = new SqlCommand(query, _connection);
+            _connection.Open();
+        }
+
+        private SqlConnection _connection;
+        private SqlCommand _sqlCommand;
+
+        /// <summary>
+        /// Once set, Dispose does nothing, so later queries on this attribute instance leave their
+        /// connections open.
+        /// </summary>
+        private bool disposedValue = false; // To detect redundant calls
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (!disposedValue)
+            {
+                if (disposing)
+                {
+                    if (_sqlCommand != null) _sqlCommand.Dispose();
+                    if (_connection != null) _connection.Dispose();
+                }
+
+                disposedValue = true;
+            }
+        }
+        
+        public void Dispose()
+        {
+            // Do not change this code. Put cleanup code in Dispose(bool disposing) above.
+            Dispose(true);
+        }
+    }
+}

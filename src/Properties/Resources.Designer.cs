@@ -1,0 +1,48 @@
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Globalization;
+
+namespace ConfigMgrPortalInstaller.Properties
+{
+    using System.Resources;
+
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
+	[DebuggerNonUserCode]
+	internal class Resources
+	{
+		private static ResourceManager resourceMan;
+		private static CultureInfo resourceCulture;
+
+		internal Resources()
+		{
+		}
+
+		[EditorBrowsable(EditorBrowsableState.Advanced)]
+		internal static ResourceManager ResourceManager
+		{
+			get
+			{
+				if (object.ReferenceEquals(resourceMan, null))
+				{
+					ResourceManager b = new ResourceManager("ConfigMgrPortalInstaller.Properties.Resources", typeof(Resources).Assembly);
+					resourceMan = b;
+				}
+				return resourceMan;
+			}
+		}
+
+		[EditorBrowsable(EditorBrowsableState.Advanced)]
+		internal static CultureInfo Culture
+		{
+			get
+			{
+				return resourceCulture;
+			}
+
+		    set
+            {
+                resourceCulture = value;
+            }
+        }
+    }
+}
