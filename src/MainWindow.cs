@@ -6,10 +6,8 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using System.Windows.Media.Animation;
 using ConfigMgrPortalInstaller;
-using ConfigMgrPortalInstaller.Models;
 using ConfigMgrPortalInstaller.Validation;
 using ConfigMgrPortalInstaller.ViewModels;
-using ConfigMgrPortalInstaller.Views;
 
 namespace ConfigMgrPortalInstaller
 {

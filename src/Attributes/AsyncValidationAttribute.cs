@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using ConfigMgrPortalInstaller.ViewModels;
 using ConfigMgrPortalInstaller.Validation;
 using System.ComponentModel.DataAnnotations;
-using ConfigMgrPortalInstaller.Events;
 
 namespace ConfigMgrPortalInstaller.Attributes
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using ConfigMgrPortalInstaller.Database;
-using ConfigMgrPortalInstaller.Events;
 using ConfigMgrPortalInstaller.ViewModels;
 
 namespace ConfigMgrPortalInstaller.Attributes

@@ -1,6 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using ConfigMgrPortalInstaller.Database;
 
 namespace ConfigMgrPortalInstaller.Attributes
 {

@@ -2,7 +2,6 @@ using System;
 using System.Data.SqlClient;
 using System.Linq;
 using ConfigMgrPortalInstaller.Validation;
-using ConfigMgrPortalInstaller.Database;
 using ConfigMgrPortalInstaller.ViewModels;
 
 namespace ConfigMgrPortalInstaller.Attributes

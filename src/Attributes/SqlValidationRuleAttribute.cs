@@ -1,8 +1,6 @@
-using ConfigMgrPortalInstaller.Database;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using ConfigMgrPortalInstaller.Events;
 
 namespace ConfigMgrPortalInstaller.Attributes
 {

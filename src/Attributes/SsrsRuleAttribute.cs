@@ -1,6 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using ConfigMgrPortalInstaller.Database;
 using ConfigMgrPortalInstaller.Validation;
 using ConfigMgrPortalInstaller.ViewModels;
 

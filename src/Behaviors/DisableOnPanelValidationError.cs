@@ -1,4 +1,5 @@
 using ConfigMgrPortalInstaller.Validation;
+using ConfigMgrPortalInstaller.Utilities;
 using ConfigMgrPortalInstaller.ViewModels;
 using System.ComponentModel;
 using System.Linq;

@@ -7,6 +7,13 @@ using System.Windows.Controls.Primitives;
 namespace ConfigMgrPortalInstaller.Controls
 {
     /// <summary>
+    /// One step of the wizard's side navigation.
+    /// </summary>
+    public class NavTab : Control
+    {
+    }
+
+    /// <summary>
     /// String forms of NavTabStates, kept in step with the enum member names.
     /// </summary>
     public struct NavTabStateNames

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 
-namespace Localizations
+namespace ConfigMgrPortalInstaller.Localizations
 {
     /// <summary>
     /// Shared list of three-letter language codes. Every code here also appears in

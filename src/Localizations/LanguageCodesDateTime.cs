@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Localizations
+namespace ConfigMgrPortalInstaller.Localizations
 {
     /// <summary>
     /// Larger set of three-letter language codes, in no sorted order, so lookups must use Contains
