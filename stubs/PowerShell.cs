@@ -51,7 +51,7 @@ namespace System.Management.Automation
         internal static Collection<PSObject> Run(string script, Action<PSObject> onLine)
         {
             var encoded = Convert.ToBase64String(Encoding.Unicode.GetBytes(script));
-            var startInfo = new ProcessStartInfo("pwsh", "-NoProfile -NonInteractive -EncodedCommand " + encoded)
+            var startInfo = new ProcessStartInfo("pwsh", "-NoProfile -NonInteractive -OutputFormat Text -EncodedCommand " + encoded)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
