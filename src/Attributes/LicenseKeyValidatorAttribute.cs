@@ -34,11 +34,12 @@ namespace ConfigMgrPortalInstaller.Attributes
                 {
                     var exp = ConfigMgrPortal.Core.License.Validation.ExpirationDate((string)value);
 
-                    // A key that checks out but has passed its expiration date falls through with
-                    // the expired message.
+                    // A key that checks out but has passed its expiration date fails with the
+                    // expired message.
                     if (System.DateTime.Now > exp)
                     {
                         this.ErrorMessage = "The license key has expired.";
+                        return false;
                     }
                     else
                     {
@@ -46,8 +47,6 @@ namespace ConfigMgrPortalInstaller.Attributes
                     }
                 }
 
-                // This overwrites the expired message set just above, so the user always sees the
-                // generic invalid-key text.
                 this.ErrorMessage = "The license key entered is not valid.";
                 return false;
             }

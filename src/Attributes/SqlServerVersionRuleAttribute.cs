@@ -26,12 +26,12 @@ namespace ConfigMgrPortalInstaller.Attributes
             String computerName = String.Empty;
             String sqlInstance = String.Empty;
 
-            // "server\instance,port" splits into a computer and a last segment; with a port, the
-            // port is taken as the instance name.
+            // "server\instance,port" splits into a computer and the instance after the backslash;
+            // a port after a comma is never the instance.
             if(sqlServerConnection.Contains("\\"))
             {
                 computerName = sqlServerConnection.Split(new char[] { '\\',',' }).FirstOrDefault();
-                sqlInstance = sqlServerConnection.Split(new char[] { '\\', ',' }).LastOrDefault();
+                sqlInstance = sqlServerConnection.Split(',')[0].Split('\\').ElementAtOrDefault(1);
             }
             else
             {

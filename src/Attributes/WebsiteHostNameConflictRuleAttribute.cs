@@ -6,7 +6,7 @@ namespace ConfigMgrPortalInstaller.Attributes
 {
     /// <summary>
     /// Fails when the host name and port are already bound by another site; ErrorMessage is
-    /// formatted with the conflicting site name and the port.
+    /// formatted with the conflicting site name and the host name.
     /// </summary>
     public class WebsiteHostNameConflictRuleAttribute : AsyncValidationAttribute
     {
@@ -53,7 +53,7 @@ namespace ConfigMgrPortalInstaller.Attributes
 
             // ConflictingWebsiteToStop is read from the view model, so the message shows whatever
             // name is set there.
-            return String.Format(this.ErrorMessage, viewModel.ConflictingWebsiteToStop, viewModel.SitePort);
+            return String.Format(this.ErrorMessage, viewModel.ConflictingWebsiteToStop, viewModel.Hostname);
         }
     }
 }

@@ -9,6 +9,9 @@ namespace ConfigMgrPortalInstaller.Attributes
     /// </summary>
     public class WebsitePortConflictRuleAttribute : AsyncValidationAttribute
     {
+        private int _port;
+        private string _conflictingSiteName;
+
         public override bool IsValid(object value)
         {
             if (value == null)
@@ -30,6 +33,8 @@ namespace ConfigMgrPortalInstaller.Attributes
                     var result = WebsiteAdminHelpers.GetConflictingSiteName(viewModel.SiteName, viewModel.Hostname, port);
                     if (!String.IsNullOrEmpty(result))
                     {
+                        _port = port;
+                        _conflictingSiteName = result;
                         return false;
                     }
                 }
@@ -50,9 +55,8 @@ namespace ConfigMgrPortalInstaller.Attributes
                 return base.FormatErrorMessage(name);
             }
 
-            // Uses the view model's SitePort rather than the port just validated, so the two can
-            // differ.
-            return String.Format(this.ErrorMessage, viewModel.ConflictingWebsiteToStop, viewModel.SitePort);
+            // Reports the port just validated and the site found on it.
+            return String.Format(this.ErrorMessage, _conflictingSiteName, _port);
         }
     }
 }

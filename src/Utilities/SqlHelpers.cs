@@ -13,10 +13,10 @@ namespace ConfigMgrPortalInstaller.Utilities
     public static bool IsSql2014OrGreater(string fullName)
     {
       if (string.IsNullOrEmpty(fullName)) return false;
-      // Accepts "server", "server\instance" or "server,port"; for "srv\inst,1433" the last part,
-      // "1433", is used as the instance name.
+      // Accepts "server", "server\instance" or "server,port"; for "srv\inst,1433" the instance is
+      // "inst", since a port after a comma is never the instance.
       var server = fullName.Split(new[] { '\\', ',' }).FirstOrDefault();
-      var instanceName = fullName.Split(new[] { '\\', ',' }).Skip(1).LastOrDefault();
+      var instanceName = fullName.Split(',')[0].Split('\\').ElementAtOrDefault(1);
 
       Version version;
 

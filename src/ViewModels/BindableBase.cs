@@ -156,7 +156,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
                 foreach (PropertyInfo prop in _chainedDependencies[propertyName])
                 {
                     // Fire off notifications that need to keep happening
-                    ProcessDependsOn(prop.Name, prop.GetValue(this));
+                    ProcessDependsOn(prop.Name, prop.GetValue(this), processedProperties);
                 }
             }
         }

@@ -939,7 +939,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
                 GotoNextStep();
             else
             {
-                if (AnySelectedSettings && string.IsNullOrEmpty(_settingsFile))
+                if (AnySelectedSettings && !string.IsNullOrEmpty(_settingsFile))
                     GotoNextStep();
                 else
                     CheckedInstallerMethod();

@@ -211,10 +211,9 @@ namespace ConfigMgrPortalInstaller.ViewModels
 
 		/// <summary>
 		/// The plain PlatformServicePassword is JsonIgnore, so this encrypted form is what gets
-		/// serialized. Decrypting needs the same CustomerKey that encrypted the value. If the key
-		/// is set after this property during loading, the decrypt runs with the newly generated key
-		/// instead. An empty password serializes as null, and a null value on load leaves the
-		/// current password as it is.
+		/// serialized. Decrypting needs the same CustomerKey that encrypted the value, which is
+		/// why that key is loaded first. An empty password serializes as null, and a null value on
+		/// load leaves the current password as it is.
 		/// </summary>
 		public string HashedPlatformServicePassword
 		{
@@ -307,9 +306,10 @@ namespace ConfigMgrPortalInstaller.ViewModels
 		/// Generated fresh for each new instance: the current tick count in decimal digits,
 		/// followed by the 32 hex characters of a GUID with its dashes removed, for example
 		/// "635..." plus "3f2a...9c". Every encrypted password here depends on it, and it is also
-		/// passed to the script.
+		/// passed to the script. It is saved and loaded first, before any hashed password.
 		/// </summary>
 		[PsParameter]
+		[JsonProperty(Order = -2)]
 		public string CustomerKey { get; set; } = DateTime.Now.Ticks + Guid.NewGuid().ToString().Replace("-", "");
 
 		/// <summary>
@@ -575,7 +575,8 @@ namespace ConfigMgrPortalInstaller.ViewModels
 		}
 
 		[PsParameter(true)]
-		[RequiredValidationRule(ErrorMessage = "Port 80 will be used unless another port number is specified.")]
+		[RequiredValidationRule(ErrorMessage = "Port 80 will be used unless another port number is specified.",
+			Severity = ValidationErrorModel.ErrorSeverity.Warning)]
 		[WebsitePortConflictRule(
 			ErrorMessage = "The site '{0}' is already using port {1}.",
 			Severity = ValidationErrorModel.ErrorSeverity.Error)]
@@ -584,7 +585,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
 			Severity = ValidationErrorModel.ErrorSeverity.Error)]
 		[IsNumericRule(ErrorMessage = "Port must be an integer value.")]
 		[DependsOn(nameof(SiteName))]
-		[DependsOn("HostName")]
+		[DependsOn(nameof(Hostname))]
 		public int? SitePort
 		{
 			get { return _sitePort; }
@@ -598,7 +599,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
 		[PsParameter(true)]
 		[DependsOn(nameof(SitePort))]
 		[DependsOn(nameof(SiteName))]
-		[DependsOn("HostName")]
+		[DependsOn(nameof(Hostname))]
 		public string ConflictingWebsiteToStop => WebsiteAdminHelpers.GetConflictingSiteName(this.SiteName, this.Hostname, this.SitePort);
 
 		/// <summary>
@@ -626,7 +627,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
 		}
 
 		[PsParameter]
-		[DependsOn("HostName")]
+		[DependsOn(nameof(Hostname))]
 		public bool AddHostNameToDns
 		{
 			get { return _addHostNameToDns; }
@@ -845,7 +846,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
 
 		/// <summary>
 		/// The lock and logon checks on the app pool account are not conditioned on any flag. They
-		/// apply whenever this model is validated.
+		/// apply whenever the website is installed (ValidateAppPoolValidationModel).
 		/// </summary>
 		[JsonIgnore]
 		[DependsOn(nameof(AppPoolPassword))]
@@ -955,7 +956,11 @@ namespace ConfigMgrPortalInstaller.ViewModels
 		public string ConfigMgrSqlServer
 		{
 			get { return _configMgrSqlServer; }
-			set { SetProperty(ref _configMgrSqlServer, value); }
+			set
+			{
+				SetProperty(ref _configMgrSqlServer, value);
+				ValidateModelProperty(ConfigMgrDatabaseName, nameof(ConfigMgrDatabaseName));
+			}
 		}
 
 		[PsParameter]
@@ -1319,7 +1324,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
 			return InstallWebsite;
 		}
 
-		public bool ValidateAppPoolUserValidationModel()
+		public bool ValidateAppPoolValidationModel()
 		{
 			return InstallWebsite;
 		}
