@@ -44,7 +44,9 @@ namespace ConfigMgrPortalInstaller.Tests
         public async Task Required_FailsOnBlank_WhileItsDependencyHolds()
         {
             var viewModel = new ScriptParametersViewModel();
-            Assert.False((await Check<RequiredValidationRuleAttribute>(viewModel, nameof(viewModel.CmpAdminGroup), " ")).Valid);
+            var sitePort = await Check<RequiredValidationRuleAttribute>(viewModel, nameof(viewModel.SitePort), null);
+            Assert.False(sitePort.Valid);
+            Assert.Equal(ErrorSeverity.Warning, sitePort.Severity);
 
             viewModel.EnableMdtIntegration = true;
             Assert.False((await Check<RequiredValidationRuleAttribute>(viewModel, nameof(viewModel.MdtSqlServer), "")).Valid);
@@ -67,6 +69,7 @@ namespace ConfigMgrPortalInstaller.Tests
             Assert.True((await Check<AdDomainUserFormatRuleAttribute>(viewModel, nameof(viewModel.ServiceUser), @"CONTOSO\svc")).Valid);
             Assert.False((await Check<AdDomainUserFormatRuleAttribute>(viewModel, nameof(viewModel.ServiceUser), "svc")).Valid);
             Assert.False((await Check<AdDomainUserFormatRuleAttribute>(viewModel, nameof(viewModel.ServiceUser), @"a\b\c")).Valid);
+            Assert.False((await Check<AdDomainUserFormatRuleAttribute>(viewModel, nameof(viewModel.ServiceUser), @"a\\b")).Valid);
 
             Assert.True((await Check<ExistingDirectoryRuleAttribute>(viewModel, nameof(viewModel.SiteRootPath), Path.GetTempPath())).Valid);
             var missing = await Check<ExistingDirectoryRuleAttribute>(viewModel, nameof(viewModel.SiteRootPath), Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
