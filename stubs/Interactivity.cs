@@ -79,7 +79,16 @@ namespace System.Windows.Interactivity
     [ContentProperty("Actions")]
     public abstract class TriggerBase : InteractivityObject
     {
-        public TriggerActionCollection Actions { get; } = new TriggerActionCollection();
+        // A dependency property, so that the actions share the trigger's data context.
+        private static readonly DependencyPropertyKey ActionsPropertyKey =
+            DependencyProperty.RegisterReadOnly("Actions", typeof(TriggerActionCollection), typeof(TriggerBase), new PropertyMetadata());
+
+        protected TriggerBase()
+        {
+            SetValue(ActionsPropertyKey, new TriggerActionCollection());
+        }
+
+        public TriggerActionCollection Actions => (TriggerActionCollection)GetValue(ActionsPropertyKey.DependencyProperty);
 
         protected DependencyObject AssociatedObject { get; private set; }
 
