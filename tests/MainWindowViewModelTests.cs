@@ -22,7 +22,7 @@ namespace ConfigMgrPortalInstaller.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", AppData);
         }
 
-        internal static async Task WaitFor(Func<bool> condition)
+        private static async Task WaitFor(Func<bool> condition)
         {
             for (var i = 0; i < 200 && !condition(); i++)
             {
