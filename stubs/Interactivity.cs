@@ -14,11 +14,16 @@ using System.Windows.Media.Animation;
 
 namespace System.Windows.Interactivity
 {
-    public abstract class Behavior<T> : DependencyObject where T : DependencyObject
+    public abstract class Behavior : InteractivityObject
+    {
+        public abstract void Attach(DependencyObject associatedObject);
+    }
+
+    public abstract class Behavior<T> : Behavior where T : DependencyObject
     {
         protected T AssociatedObject { get; private set; }
 
-        public void Attach(DependencyObject associatedObject)
+        public override void Attach(DependencyObject associatedObject)
         {
             AssociatedObject = (T)associatedObject;
             OnAttached();
@@ -39,6 +44,23 @@ namespace System.Windows.Interactivity
         }
     }
 
+    /// <summary>
+    /// Attaches each behavior added to it to the element that holds the collection.
+    /// </summary>
+    public class BehaviorCollection : FreezableCollection<Behavior>
+    {
+        public BehaviorCollection(DependencyObject associatedObject)
+        {
+            ((INotifyCollectionChanged)this).CollectionChanged += (s, e) =>
+            {
+                foreach (Behavior behavior in e.NewItems ?? new Behavior[0])
+                {
+                    behavior.Attach(associatedObject);
+                }
+            };
+        }
+    }
+
     public enum CustomPropertyValueEditor
     {
         ElementBinding
@@ -56,8 +78,8 @@ namespace System.Windows.Interactivity
     }
 
     /// <summary>
-    /// Triggers and actions are freezables, so bindings on them see the data context of the element
-    /// that holds them.
+    /// Behaviors, triggers and actions are freezables, so bindings on them see the data context and
+    /// the names of the element that holds them.
     /// </summary>
     public abstract class InteractivityObject : Animatable
     {
@@ -144,6 +166,20 @@ namespace System.Windows.Interactivity
             }
             return triggers;
         }
+
+        public static readonly DependencyProperty BehaviorsProperty =
+            DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction));
+
+        public static BehaviorCollection GetBehaviors(DependencyObject obj)
+        {
+            var behaviors = (BehaviorCollection)obj.GetValue(BehaviorsProperty);
+            if (behaviors == null)
+            {
+                behaviors = new BehaviorCollection(obj);
+                obj.SetValue(BehaviorsProperty, behaviors);
+            }
+            return behaviors;
+        }
     }
 
     /// <summary>
@@ -225,6 +261,28 @@ namespace Microsoft.Expression.Interactivity.Core
             {
                 VisualStateManager.GoToElementState(element, StateName, true);
             }
+        }
+    }
+
+    /// <summary>
+    /// Calls the public parameterless method MethodName on TargetObject.
+    /// </summary>
+    public class CallMethodAction : TriggerAction
+    {
+        public static readonly DependencyProperty TargetObjectProperty =
+            DependencyProperty.Register("TargetObject", typeof(object), typeof(CallMethodAction));
+
+        public object TargetObject
+        {
+            get { return GetValue(TargetObjectProperty); }
+            set { SetValue(TargetObjectProperty, value); }
+        }
+
+        public string MethodName { get; set; }
+
+        public override void Invoke(DependencyObject associatedObject)
+        {
+            TargetObject?.GetType().GetMethod(MethodName, Type.EmptyTypes)?.Invoke(TargetObject, null);
         }
     }
 }
