@@ -18,6 +18,7 @@ namespace ConfigMgrPortalInstaller.Tests
 
             Assert.Contains(nameof(viewModel.SitePort), raised);
             Assert.Contains(nameof(viewModel.ConflictingWebsiteToStop), raised);
+            Assert.Contains(nameof(viewModel.HasHostName), raised);
         }
 
         [Fact]

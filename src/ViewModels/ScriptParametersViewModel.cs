@@ -638,6 +638,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
 		/// Reads the field directly. Null and empty both count as having no hostname.
 		/// </summary>
 		[JsonIgnore]
+		[DependsOn(nameof(Hostname))]
 		public bool HasHostName => !string.IsNullOrEmpty(_hostname);
 
 		[PsParameter(true)]
