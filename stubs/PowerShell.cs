@@ -130,13 +130,15 @@ namespace System.Management.Automation.Runspaces
         public PipelineReader<PSObject> Output { get; } = new PipelineReader<PSObject>();
 
         /// <summary>
-        /// Each command is called with its parameters as typed PowerShell values.
+        /// Each command is called with its parameters as typed PowerShell values. Returns the output
+        /// objects that no DataReady handler has read.
         /// </summary>
         public Collection<PSObject> Invoke()
         {
             var script = string.Join("; ", Commands.Select(c =>
                 "& " + Quote(c.CommandText) + string.Concat(c.Parameters.Select(p => " -" + p.Name + " " + Literal(p.Value)))));
-            return Pwsh.Run(script, Output.Write);
+            Pwsh.Run(script, Output.Write);
+            return Output.ReadUnread();
         }
 
         private static string Literal(object value)
@@ -199,6 +201,16 @@ namespace System.Management.Automation.Runspaces
             lock (_items)
             {
                 return _items.Dequeue();
+            }
+        }
+
+        internal Collection<T> ReadUnread()
+        {
+            lock (_items)
+            {
+                var unread = new Collection<T>(_items.ToList());
+                _items.Clear();
+                return unread;
             }
         }
 

@@ -18,7 +18,7 @@ namespace Microsoft.Web.Administration
         Unknown
     }
 
-    public class ServerManager
+    public class ServerManager : IDisposable
     {
         public ServerManager()
         {
@@ -27,6 +27,13 @@ namespace Microsoft.Web.Administration
         }
 
         public IList<Site> Sites { get; }
+
+        /// <summary>
+        /// The file is read whole when the manager is made, so nothing is held open.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
     public class Site

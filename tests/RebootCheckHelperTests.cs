@@ -16,6 +16,9 @@ namespace ConfigMgrPortalInstaller.Tests
         [Fact]
         public void CheckRebootStatus_IsTrueOnlyWhileAMarkerIsPresent()
         {
+            // A key that isn't there (as here, before the test adds them) holds no marker.
+            Assert.False(RebootCheckHelper.CheckRebootStatus());
+
             // The top of each branch this test adds, so that it can remove them again.
             var created = new List<string>();
             foreach (var path in new[] { AutoUpdate, SessionManager, Servicing })

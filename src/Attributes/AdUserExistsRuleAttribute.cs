@@ -5,6 +5,7 @@ using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
 using System.Linq;
 using System.Net.NetworkInformation;
+using ConfigMgrPortalInstaller.Behaviors;
 using ConfigMgrPortalInstaller.Utilities;
 using ConfigMgrPortalInstaller.ViewModels;
 
@@ -44,8 +45,9 @@ namespace ConfigMgrPortalInstaller.Attributes
                 {
                     var wmiQuery = new SelectQuery("Win32_UserAccount");
 
-                    var objSearch = new ManagementObjectSearcher(wmiQuery);
-                    foreach (ManagementBaseObject mbo in objSearch.Get())
+                    using var objSearch = new ManagementObjectSearcher(wmiQuery);
+                    using var accounts = objSearch.Get();
+                    foreach (ManagementBaseObject mbo in accounts)
                     {
                         if (userName.Equals(mbo["Name"].ToString(), StringComparison.InvariantCultureIgnoreCase))
                             return true;
@@ -58,10 +60,10 @@ namespace ConfigMgrPortalInstaller.Attributes
                     try
                     {
                         DirectoryContext context = new DirectoryContext(DirectoryContextType.Domain, domain);
-                        var dom = Domain.GetDomain(context);
+                        using var dom = Domain.GetDomain(context);
                         var root = dom.GetDirectoryEntry();
                         theSearcher = new DirectorySearcher(root);
-                        theSearcher.Filter = $"(SAMAccountName={userName})";
+                        theSearcher.Filter = $"(SAMAccountName={AdAutocompleteDropDownBehavior.EscapeLdapFilterValue(userName)})";
                     }
                     catch
                     {
@@ -73,8 +75,9 @@ namespace ConfigMgrPortalInstaller.Attributes
             {
                 var wmiQuery = new SelectQuery("Win32_UserAccount");
 
-                var objSearch = new ManagementObjectSearcher(wmiQuery);
-                foreach (ManagementBaseObject mbo in objSearch.Get())
+                using var objSearch = new ManagementObjectSearcher(wmiQuery);
+                using var accounts = objSearch.Get();
+                foreach (ManagementBaseObject mbo in accounts)
                 {
                     if (userName.Equals(mbo["Name"].ToString(), StringComparison.InvariantCultureIgnoreCase))
                         return true;
@@ -87,8 +90,13 @@ namespace ConfigMgrPortalInstaller.Attributes
             }
             // With no searcher, or a local name that matched no WMI account, FindOne is skipped
             // and the result is false.
-            var results = theSearcher?.FindOne();
-            return results != null;
+            // The searcher and its root entry are released once the search is done.
+            using (theSearcher)
+            using (theSearcher?.SearchRoot)
+            {
+                var results = theSearcher?.FindOne();
+                return results != null;
+            }
         }
     }
 }

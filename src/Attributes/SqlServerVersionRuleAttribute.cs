@@ -27,7 +27,7 @@ namespace ConfigMgrPortalInstaller.Attributes
             String sqlInstance = String.Empty;
 
             // "server\instance,port" splits into a computer and the instance after the backslash;
-            // a port after a comma is never the instance.
+            // a port after a comma is never the instance, nor part of the computer name.
             if(sqlServerConnection.Contains("\\"))
             {
                 computerName = sqlServerConnection.Split(new char[] { '\\',',' }).FirstOrDefault();
@@ -35,7 +35,7 @@ namespace ConfigMgrPortalInstaller.Attributes
             }
             else
             {
-                computerName = sqlServerConnection;
+                computerName = sqlServerConnection.Split(',').FirstOrDefault();
             }
 
             // With no instance, the highest version installed on the computer is compared.

@@ -36,11 +36,17 @@ namespace ConfigMgrPortalInstaller.Attributes
                 _userName = (string)this.ViewModel.GetType().GetProperty(this.UserNamePropertyName).GetValue(this.ViewModel);
                 _password = (string)this.ViewModel.GetType().GetProperty(this.PasswordPropertyName).GetValue(this.ViewModel);
 
-                // The values are inserted into the string without escaping, so a ";" in a password
-                // changes how the string is parsed.
-                return _windowsAuthValue ? 
-                    $@"Data Source={_sqlServer};Initial Catalog={this.DatabaseName};Integrated Security=SSPI;" :
-                    $@"Data Source={_sqlServer};Initial Catalog={this.DatabaseName};User ID={_userName};Password={_password}";
+                // The builder quotes each value, so a ";" in a password stays part of the password.
+                // A null value leaves its keyword out.
+                var builder = new SqlConnectionStringBuilder { ["Data Source"] = _sqlServer, ["Initial Catalog"] = this.DatabaseName };
+                if (_windowsAuthValue)
+                    builder["Integrated Security"] = "SSPI";
+                else
+                {
+                    builder["User ID"] = _userName;
+                    builder["Password"] = _password;
+                }
+                return builder.ConnectionString;
 
             }
         }
@@ -94,10 +100,12 @@ namespace ConfigMgrPortalInstaller.Attributes
         }
 
         /// <summary>
-        /// Each call replaces the previous connection and command without disposing them.
+        /// Each call disposes the previous connection and command before replacing them.
         /// </summary>
         private void SetupQuery(string query)
         {
+            _sqlCommand?.Dispose();
+            _connection?.Dispose();
             _connection = new SqlConnection(this.ConnectionString);
             _sqlCommand = new SqlCommand(query, _connection);
             _connection.Open();

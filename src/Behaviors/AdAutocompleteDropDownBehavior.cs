@@ -114,12 +114,16 @@ namespace ConfigMgrPortalInstaller.Behaviors
         /// </summary>
         private void QueueSearchTask(Task task, int delay)
         {
-            _searchTaskQueue.Add(task);
+            // The queue is locked because the timer's thread takes from it.
+            lock (_searchTaskQueue)
+                _searchTaskQueue.Add(task);
 
             if (!_searchExecuting)
             {
-                // Unhooking the old timer keeps it from firing a search once it has been replaced.
+                // Unhooking and disposing the old timer keeps it from firing a search once it has
+                // been replaced.
                 _searchTaskTimer.Elapsed -= searchTaskTimer_Elapsed;
+                _searchTaskTimer.Dispose();
                 _searchTaskTimer = new Timer(delay);
                 _searchTaskTimer.Elapsed += searchTaskTimer_Elapsed;
                 _searchTaskTimer.Interval = delay;
@@ -140,8 +144,12 @@ namespace ConfigMgrPortalInstaller.Behaviors
                 // Stopped first because the timer repeats by default and would fire again during
                 // the search.
                 _searchTaskTimer.Stop();
-                var task = _searchTaskQueue.LastOrDefault();
-                _searchTaskQueue.Clear();
+                Task task;
+                lock (_searchTaskQueue)
+                {
+                    task = _searchTaskQueue.LastOrDefault();
+                    _searchTaskQueue.Clear();
+                }
 
                 _searchExecuting = true;
                 // The task wraps an async lambda as an Action, so this await ends at the lambda's
@@ -159,6 +167,8 @@ namespace ConfigMgrPortalInstaller.Behaviors
             }
             catch (Exception ex)
             {
+                // A task that could not start or run must not block every later search.
+                _searchExecuting = false;
             }
         }
 
@@ -211,13 +221,17 @@ namespace ConfigMgrPortalInstaller.Behaviors
                     if (enteredText.Length < minChars)
                     {
                         // Too short after parsing, so nothing is searched and the list stays as it
-                        // was.
+                        // was; the spinner is turned off again.
                         e.Handled = false;
+                        Extensions.RunOnUI(() =>
+                        {
+                            IsSearching = false;
+                        });
                     }
                     else
                     {
                         // Searching AD by entered string
-                        DirectorySearcher searcher = new DirectorySearcher();
+                        using DirectorySearcher searcher = new DirectorySearcher();
                         // For Group and "a*b" this gives (&(objectCategory=Group)(name=*a\2ab*)),
                         // a substring match on name.
                         searcher.Filter =
@@ -227,7 +241,9 @@ namespace ConfigMgrPortalInstaller.Behaviors
                         searcher.SizeLimit = 10;
                         try
                         {
-                            var resultsLocal = searcher.FindAll();
+                            // The result collection holds directory handles, so it is disposed
+                            // once the names are read, or when reading them throws.
+                            using var resultsLocal = searcher.FindAll();
                             // if AD have any data, do something
                             if (resultsLocal.Count > 0)
                             {
@@ -292,9 +308,6 @@ namespace ConfigMgrPortalInstaller.Behaviors
                                     IsSearching = false;
                                 });
                             }
-                            // The result collection holds directory handles, so it is disposed
-                            // once the names are read.
-                            resultsLocal.Dispose();
                         }
                         // if AD is unavailable, joy !
                         catch
@@ -324,7 +337,7 @@ namespace ConfigMgrPortalInstaller.Behaviors
         /// Each filter metacharacter becomes a backslash plus two hex digits, e.g. "a*b" gives
         /// "a\2ab". Typed text can't change the filter or add wildcards.
         /// </summary>
-        private static string EscapeLdapFilterValue(string value)
+        internal static string EscapeLdapFilterValue(string value)
         {
             var sb = new StringBuilder();
             foreach (var ch in value)

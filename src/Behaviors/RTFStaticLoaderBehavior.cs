@@ -36,9 +36,9 @@ namespace ConfigMgrPortalInstaller.Behaviors
             // Selecting everything first makes Selection.Load replace the whole document instead
             // of inserting at the caret.
             AssociatedObject.SelectAll();
-            // A missing file throws from inside the Loaded handler.
-            System.IO.FileStream fs = System.IO.File.OpenRead(Path);
-            AssociatedObject.Selection.Load(fs, DataFormats.Rtf);
+            // A missing file throws from inside the Loaded handler. The file is closed once loaded.
+            using (System.IO.FileStream fs = System.IO.File.OpenRead(Path))
+                AssociatedObject.Selection.Load(fs, DataFormats.Rtf);
         }
     }
 }

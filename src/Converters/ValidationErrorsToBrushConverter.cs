@@ -26,11 +26,11 @@ namespace ConfigMgrPortalInstaller.Converters
           return new SolidColorBrush(Color.FromArgb(255, 255, 0, 0));
         }
 
-        // Find maximum severity here
-        var severity = errorList.Select(e => e.ErrorContent).OfType<ValidationErrorModel>().Select(e => e.Severity).Max();
+        // Find maximum severity here; with no validation model among the errors it is null.
+        var severity = errorList.Select(e => e.ErrorContent).OfType<ValidationErrorModel>().Select(e => (ValidationErrorModel.ErrorSeverity?)e.Severity).Max();
 
 
-        // Severities outside these three cases fall through to null.
+        // Null and severities outside these three cases fall through to null.
         switch (severity)
         {
           case ValidationErrorModel.ErrorSeverity.Validating:

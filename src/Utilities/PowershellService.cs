@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Threading.Tasks;
@@ -12,6 +13,9 @@ namespace ConfigMgrPortalInstaller.Utilities
     public event EventHandler<PowershellMessageEventArgs> OnMessageReceived;
     public event EventHandler<PowershellMessageEventArgs> OnWarningReceived;
     public event EventHandler<PowershellMessageEventArgs> OnErrorReceived;
+
+    // Output lines that Output_DataReady has read, and so taken out of what Invoke returns.
+    private readonly List<string> _outputLines = new List<string>();
 
     /// <summary>
     /// Runs the script on a worker thread and returns its output objects joined with CRLF, or "" if
@@ -73,7 +77,7 @@ namespace ConfigMgrPortalInstaller.Utilities
               // Gives the async DataReady handlers a second to finish raising their events before
               // the output is returned.
               await Task.Delay(1000);
-              return string.Join("\r\n", results);
+              return string.Join("\r\n", _outputLines.Concat(results.Select(r => r.ToString())));
             }
           }
         }
@@ -105,6 +109,7 @@ namespace ConfigMgrPortalInstaller.Utilities
       {
         var output = sender as PipelineReader<PSObject>;
         var data = output.Read().ToString();
+        _outputLines.Add(data);
 
 
         // Parse out the current progress here and fire OnProgressChanged

@@ -48,16 +48,19 @@ namespace ConfigMgrPortalInstaller.Utilities
       return keys.Contains("RebootPending");
     }
 
+    /// <summary>
+    /// A key that doesn't exist has no names, so it holds no marker.
+    /// </summary>
     private static IEnumerable<string> GetSubKeyNames(string key)
     {
-      var regKey = GetSubKey(key);
-      return regKey.GetSubKeyNames();
+      using var regKey = GetSubKey(key);
+      return regKey?.GetSubKeyNames() ?? new string[0];
     }
 
     private static IEnumerable<string> GetSubKeyValues(string key)
     {
-      var regKey = GetSubKey(key);
-      return regKey.GetValueNames();
+      using var regKey = GetSubKey(key);
+      return regKey?.GetValueNames() ?? new string[0];
     }
 
     /// <summary>
@@ -65,7 +68,7 @@ namespace ConfigMgrPortalInstaller.Utilities
     /// </summary>
     private static RegistryKey GetSubKey(string key)
     {
-      RegistryKey regKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
+      using RegistryKey regKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       return regKey.OpenSubKey(string.Format(@"{0}", key));
     }
   }

@@ -64,8 +64,8 @@ namespace ConfigMgrPortalInstaller.Utilities
     /// </summary>
     static IEnumerable<Version> GetSqlVersions(string serverName, string instance = "")
     {
-      RegistryKey remoteInstancesKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, serverName, RegistryView.Default);
-      RegistryKey instanceSubKey = remoteInstancesKey.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server\Instance Names\SQL\");
+      using RegistryKey remoteInstancesKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, serverName, RegistryView.Default);
+      using RegistryKey instanceSubKey = remoteInstancesKey.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server\Instance Names\SQL\");
       String[] keyNames = instanceSubKey.GetValueNames();
 
       if (String.IsNullOrEmpty(instance))
@@ -89,8 +89,8 @@ namespace ConfigMgrPortalInstaller.Utilities
     static Version GetVersionFromValue(string instanceName, string serverName)
     {
       string versionKey = $@"SOFTWARE\Microsoft\Microsoft SQL Server\{instanceName}\MSSQLServer\CurrentVersion\";
-      RegistryKey remoteVersionKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, serverName, RegistryView.Default);
-      RegistryKey versionSubKey = remoteVersionKey.OpenSubKey(versionKey);
+      using RegistryKey remoteVersionKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, serverName, RegistryView.Default);
+      using RegistryKey versionSubKey = remoteVersionKey.OpenSubKey(versionKey);
       string version = versionSubKey.GetValue("CurrentVersion").ToString();
       return new Version(version);
     }

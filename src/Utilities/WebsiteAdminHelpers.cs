@@ -15,7 +15,7 @@ namespace ConfigMgrPortalInstaller.Utilities
     {
       try
       {
-        var serverManager = new ServerManager();
+        using var serverManager = new ServerManager();
 
         // Find another iis website bound to the same port and host
         var otherSite = serverManager.Sites

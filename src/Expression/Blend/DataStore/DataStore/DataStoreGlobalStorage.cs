@@ -40,8 +40,9 @@ namespace Expression.Blend.DataStore.DataStore
                 if (!reference.IsAlive)
                     continue;
 
+                // The store can still be collected after the check above, leaving Target null.
                 DataStore d = (DataStore)reference.Target;
-                d.FirePropertyChanged(property);
+                d?.FirePropertyChanged(property);
             }
         }
 
