@@ -48,6 +48,9 @@ namespace ConfigMgrPortalInstaller.Tests
             Assert.False(sitePort.Valid);
             Assert.Equal(ErrorSeverity.Warning, sitePort.Severity);
 
+            viewModel.SiteRootPath = "";
+            Assert.False((await Check<RequiredValidationRuleAttribute>(viewModel, nameof(viewModel.SiteRootPath), viewModel.SiteRootPath)).Valid);
+
             viewModel.EnableMdtIntegration = true;
             Assert.False((await Check<RequiredValidationRuleAttribute>(viewModel, nameof(viewModel.MdtSqlServer), "")).Valid);
             viewModel.EnableMdtIntegration = false;

@@ -30,6 +30,11 @@ namespace ConfigMgrPortalInstaller.ViewModels
         /// </summary>
         private readonly Dictionary<string, ICollection<ValidationErrorModel>> _validationErrors = new Dictionary<string, ICollection<ValidationErrorModel>>();
 
+        /// <summary>
+        /// The number of the latest validation run of each property
+        /// </summary>
+        private readonly Dictionary<string, int> _validationRuns = new Dictionary<string, int>();
+
         #region ctor
 
         public BindableBase()
@@ -239,6 +244,10 @@ namespace ConfigMgrPortalInstaller.ViewModels
                 {
                     // Seeded errors data structure
                     _validationErrors.Add( propertyName, new List<ValidationErrorModel>() );
+                    // Number this run, so that an earlier run finishing later can tell it is stale.
+                    int run;
+                    _validationRuns.TryGetValue( propertyName, out run );
+                    _validationRuns[propertyName] = ++run;
 
                     // Get a reference to the custom async validation implementation for this property, if any.
                     // We should fall back to just using true for the IsValid bit then.
@@ -303,14 +312,20 @@ namespace ConfigMgrPortalInstaller.ViewModels
                                 } );
                             }
                         }
+                        // A newer run of this property started meanwhile, and its results stand.
+                        if (_validationRuns[propertyName] != run)
+                            return;
+
                         // First clear the old errors
                         _validationErrors.Remove( propertyName );
                         // Change IsValid to true for the key processed, which will trigger any binds to update
                         // and trigger the validation update, from false to true, which will cause a re-render event to be processed in the UI.
                         RaiseErrorsChanged( propertyName );
                         
-                        // Now apply the new errors
-                        _validationErrors.Add( propertyName, tempErrorList );
+                        // Now apply the new errors. With none, the key stays out, so HasErrors doesn't
+                        // count a property that passed.
+                        if (tempErrorList.Count > 0)
+                            _validationErrors.Add( propertyName, tempErrorList );
                     }
                     // Close it out so we can continue to update other properties with their own independent bind mechanisms.
                     RaiseErrorsChanged(propertyName);

@@ -165,6 +165,12 @@ namespace ConfigMgrPortalInstaller.ViewModels
         /// </summary>
         private readonly SemaphoreSlim _slim = new SemaphoreSlim(1);
 
+        /// <summary>
+        /// The script event handlers run on pool threads; this keeps their updates of Warnings and
+        /// ScriptOutput from overwriting each other.
+        /// </summary>
+        private readonly object _outputLock = new object();
+
         #region Private Members
 
         private string _viewStateName;
@@ -780,29 +786,41 @@ namespace ConfigMgrPortalInstaller.ViewModels
             CanRunInstallers = false;
             ViewStateName = "Step8";
 
-            WriteToLogFile($"Executing PowerShell script 'InstallCMPortal.ps1'.");
-            PowershellService powershellService = GetPowerShellServiceInstance();
-            string scriptName = "InstallCMPortal";
-            // The arguments come from the current ScriptParams, so everything entered in the
-            // wizard is passed to the script.
-            var results = await powershellService.ExecutePS(Path.GetFullPath(scriptName), ScriptParams.ResolvePowershellArgumentList().ToArray());
-            ScriptOutput = results + "\r\n" + ScriptOutput;
-
-            // Success versus SuccessWithWarnings depends only on whether a warning or error event
-            // arrived during this session, not on what the script returned.
-            if (!HasInstallerWarnings)
+            // An error outside the script is logged, and the installers are enabled again
+            // whatever the outcome.
+            try
             {
-                ViewStateName = "Success";
-                WriteToLogFile($"Installation script returned 'Success'");
-            }
-            else
-            {
-                ViewStateName = "SuccessWithWarnings";
-                WriteToLogFile($"Installation script returned 'SuccessWithWarnings'");
-            }
+                WriteToLogFile($"Executing PowerShell script 'InstallCMPortal.ps1'.");
+                PowershellService powershellService = GetPowerShellServiceInstance();
+                string scriptName = "InstallCMPortal";
+                // The arguments come from the current ScriptParams, so everything entered in the
+                // wizard is passed to the script.
+                var results = await powershellService.ExecutePS(Path.GetFullPath(scriptName), ScriptParams.ResolvePowershellArgumentList().ToArray());
+                ScriptOutput = results + "\r\n" + ScriptOutput;
 
-            await SaveParameters("setup.config");
-            CanRunInstallers = true;
+                // Success versus SuccessWithWarnings depends only on whether a warning or error event
+                // arrived during this session, not on what the script returned.
+                if (!HasInstallerWarnings)
+                {
+                    ViewStateName = "Success";
+                    WriteToLogFile($"Installation script returned 'Success'");
+                }
+                else
+                {
+                    ViewStateName = "SuccessWithWarnings";
+                    WriteToLogFile($"Installation script returned 'SuccessWithWarnings'");
+                }
+
+                await SaveParameters("setup.config");
+            }
+            catch (Exception ex)
+            {
+                WriteToLogFile($"There was an error executing the PowerShell script. {ex.Message}");
+            }
+            finally
+            {
+                CanRunInstallers = true;
+            }
         }
 
         /// <summary>
@@ -1156,7 +1174,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
                  {
                      // Errors are masked before they reach the UI. Inserting at index 0 keeps the
                      // newest entry on top. Any error marks the run as having warnings.
-                     Warnings = ObscurePasswords(e.Message) + "\n\r" + Warnings;
+                     lock (_outputLock) Warnings = ObscurePasswords(e.Message) + "\n\r" + Warnings;
                      WriteToLogFile(e.Message);
                      WarningList.InsertOnDispatcher(0, new ValidationErrorModel { Message = ObscurePasswords(e.Message), Severity = ValidationErrorModel.ErrorSeverity.Error });
                      HasInstallerWarnings = true;
@@ -1170,7 +1188,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
                 LastMessage = ObscurePasswords(e.Message);
                 WriteToLogFile(ObscurePasswords(e.Message));
                 // ScriptOutput gets the text as received, with no masking.
-                ScriptOutput = e.Message + ScriptOutput;
+                lock (_outputLock) ScriptOutput = e.Message + ScriptOutput;
             });
             // This runs after the await, so the message list is filled after the log and
             // last-message updates. The insert goes through the dispatcher.
@@ -1187,7 +1205,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
         {
             await Task.Run(() =>
                     {
-                        Warnings = ObscurePasswords(e.Message) + "\n\r" + Warnings;
+                        lock (_outputLock) Warnings = ObscurePasswords(e.Message) + "\n\r" + Warnings;
                         WriteToLogFile(e.Message);
                         // Same handling as errors, except for severity. Both set
                         // HasInstallerWarnings, which later picks the warnings result page.

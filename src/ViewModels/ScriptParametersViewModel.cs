@@ -316,7 +316,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
 		/// Built once, when the object is created. The file sits in the Temp directory and its name
 		/// carries a timestamp of that moment.
 		/// </summary>
-		public string LogFilePath { get; set; } = Environment.GetEnvironmentVariable("Temp") + @"\CiresonInstall" + DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss") + ".log";
+		public string LogFilePath { get; set; } = Environment.GetEnvironmentVariable("Temp") + @"\CiresonInstall" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".log";
 
 		/// <summary>
 		/// A new model is built on every read. Rules therefore always see the current
@@ -554,9 +554,9 @@ namespace ConfigMgrPortalInstaller.ViewModels
 			get { return _siteRootPath; }
 			set
 			{
-				// Guarantees a trailing backslash, so "C:\Sites" is stored as "C:\Sites\". Null is
-				// stored as null and left for the required rule to report.
-				if (value != null && !value.EndsWith(@"\")) {
+				// Guarantees a trailing backslash, so "C:\Sites" is stored as "C:\Sites\". Null and
+				// empty are stored as they are and left for the required rule to report.
+				if (!string.IsNullOrEmpty(value) && !value.EndsWith(@"\")) {
 					 value = value + @"\";
 				}
 				SetProperty(ref _siteRootPath, value);
@@ -791,7 +791,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
 				{
 					try
 					{
-						DirectoryEntry domainRoot = new DirectoryEntry("LDAP://RootDSE");
+						using DirectoryEntry domainRoot = new DirectoryEntry("LDAP://RootDSE");
 						_ldap = $"LDAP://{domainRoot.Properties["defaultNamingContext"].Value}";
 					}
 					catch
