@@ -12,7 +12,7 @@ namespace ConfigMgrPortalInstaller.Attributes
             {
 
                 if (String.IsNullOrEmpty(this.DatabaseNamePropertyName) ||
-                    String.IsNullOrEmpty(this.SqlServerProperyName))
+                    String.IsNullOrEmpty(this.SqlServerPropertyName))
                     return false;
 
                 // Test MDT Connection

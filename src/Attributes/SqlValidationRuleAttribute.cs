@@ -16,7 +16,7 @@ namespace ConfigMgrPortalInstaller.Attributes
 
         public string PasswordPropertyName { get; set; }
 
-        public string SqlServerProperyName { get; set; }
+        public string SqlServerPropertyName { get; set; }
 
         public string DatabaseNamePropertyName { get; set; }
 
@@ -32,7 +32,7 @@ namespace ConfigMgrPortalInstaller.Attributes
                 // All four property names must be set and must exist on ViewModel, or reflection
                 // throws here.
                 _windowsAuthValue = (bool)this.ViewModel.GetType().GetProperty(this.UseWindowsAuthPropertyName).GetValue(this.ViewModel);
-                _sqlServer = (string)this.ViewModel.GetType().GetProperty(this.SqlServerProperyName).GetValue(this.ViewModel);
+                _sqlServer = (string)this.ViewModel.GetType().GetProperty(this.SqlServerPropertyName).GetValue(this.ViewModel);
                 _userName = (string)this.ViewModel.GetType().GetProperty(this.UserNamePropertyName).GetValue(this.ViewModel);
                 _password = (string)this.ViewModel.GetType().GetProperty(this.PasswordPropertyName).GetValue(this.ViewModel);
 

@@ -12,7 +12,7 @@ namespace ConfigMgrPortalInstaller.Attributes
             return CheckDependentProperty(() =>
             {
                 if (String.IsNullOrEmpty(this.DatabaseNamePropertyName) ||
-                    String.IsNullOrEmpty(this.SqlServerProperyName))
+                    String.IsNullOrEmpty(this.SqlServerPropertyName))
                     return false;
 
                 // The view model is cast directly, so any other type throws here.

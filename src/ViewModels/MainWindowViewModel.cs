@@ -929,7 +929,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
             ImportSettings = true;
             if (string.IsNullOrEmpty(_directory))
             {
-                await SearchCofigInDirectories();
+                await SearchConfigInDirectories();
             }
         }
 
@@ -1003,7 +1003,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
         /// The recursive disk search runs off the UI thread. When nothing is found, _directory
         /// becomes an empty string and the dialog opens at its default location.
         /// </summary>
-        private async Task SearchCofigInDirectories()
+        private async Task SearchConfigInDirectories()
         {
             try
             {

@@ -27,7 +27,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
 
 		private bool _advancedInstallationType;
 
-		private string _appPoollUser;
+		private string _appPoolUser;
 
 		private string _appPoolPassword;
 
@@ -103,13 +103,13 @@ namespace ConfigMgrPortalInstaller.ViewModels
 
 		private int _preReqInstalledVersion;
 
-		private bool _searchingForAppPoollUser;
+		private bool _searchingForAppPoolUser;
 
 		private string _searchingForCmpAdminGroup;
 
 		private object _searchingForPlatformServiceUser;
 
-		private bool _searchingForServicelUser;
+		private bool _searchingForServiceUser;
 
 		private string _servicePassword;
 
@@ -156,7 +156,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
 		private string _platformConfigMgrServiceUser;
 		private string _platformConfigMgrServicePassword;
 		private bool _usePlatformServiceAccountForConfigMgr;
-		private bool _usePlatformServiceAccountForadSync;
+		private bool _usePlatformServiceAccountForAdSync;
 		private bool _searchingForAdSyncServiceUser;
 		private string _adSyncUser;
 		private string _adSyncPassword;
@@ -378,7 +378,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
 			DependsOnBoolProperty = nameof(EnableMdtIntegration))]
 		[MdtDatabaseValidation(
 			DatabaseNamePropertyName = nameof(MdtDatabaseName),
-			SqlServerProperyName = nameof(MdtSqlServer),
+			SqlServerPropertyName = nameof(MdtSqlServer),
 			UseWindowsAuthPropertyName = nameof(MdtDbUseWinAuth),
 			UserNamePropertyName = nameof(MdtSqlLogin),
 			PasswordPropertyName = nameof(MdtSqlPassword),
@@ -644,7 +644,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
 		[PsParameter(true)]
 		[PortalDatabaseExists(
 			DatabaseNamePropertyName = nameof(CmpDatabaseName),
-			SqlServerProperyName = nameof(CmpSqlServer),
+			SqlServerPropertyName = nameof(CmpSqlServer),
 			UseWindowsAuthPropertyName = nameof(CmpDbUseWinAuth),
 			UserNamePropertyName = nameof(CmpSqlLogin),
 			PasswordPropertyName = nameof(CmpSqlPassword)
@@ -828,8 +828,8 @@ namespace ConfigMgrPortalInstaller.ViewModels
 		[JsonIgnore]
 		public bool SearchingForServiceUser
 		{
-			get { return _searchingForServicelUser; }
-			set { SetProperty(ref _searchingForServicelUser, value); }
+			get { return _searchingForServiceUser; }
+			set { SetProperty(ref _searchingForServiceUser, value); }
 		}
 
 		[PsParameter]
@@ -841,8 +841,8 @@ namespace ConfigMgrPortalInstaller.ViewModels
 		[DependsOn(nameof(InstallWebsite))]
 		public string AppPoolUser
 		{
-			get { return _appPoollUser; }
-			set { SetProperty(ref _appPoollUser, value); }
+			get { return _appPoolUser; }
+			set { SetProperty(ref _appPoolUser, value); }
 		}
 
 		/// <summary>
@@ -868,8 +868,8 @@ namespace ConfigMgrPortalInstaller.ViewModels
 		[JsonIgnore]
 		public bool SearchingForAppPoolUser
 		{
-			get { return _searchingForAppPoollUser; }
-			set { SetProperty(ref _searchingForAppPoollUser, value); }
+			get { return _searchingForAppPoolUser; }
+			set { SetProperty(ref _searchingForAppPoolUser, value); }
 		}
 
 		[PsParameter]
@@ -922,7 +922,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
 		[ConfigMgrDatabaseRule(
 			ErrorMessage = "Cannot validate Configuration Manager database.  The site server was not found in this database.",
 			Severity = ValidationErrorModel.ErrorSeverity.Error,
-			SqlServerProperyName = nameof(ConfigMgrSqlServer),
+			SqlServerPropertyName = nameof(ConfigMgrSqlServer),
 			DatabaseNamePropertyName = nameof(ConfigMgrDatabaseName),
 			UseWindowsAuthPropertyName = nameof(ConfigMgrDbUseWinAuth),
 			UserNamePropertyName = nameof(ConfigMgrSqlLogin),
@@ -1016,7 +1016,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
 		[SsrsRule(
 			ErrorMessage = "Cannot validate the SSRS database.  The database must belong to the listed Site Server.",
 			Severity = ValidationErrorModel.ErrorSeverity.Error,
-			SqlServerProperyName = nameof(SsrsServerName),
+			SqlServerPropertyName = nameof(SsrsServerName),
 			DatabaseNamePropertyName = nameof(SsrsDatabaseName),
 			UseWindowsAuthPropertyName = nameof(SsrsDbUseWinAuth),
 			UserNamePropertyName = nameof(SsrsSqlLogin),
@@ -1262,10 +1262,10 @@ namespace ConfigMgrPortalInstaller.ViewModels
 		/// </summary>
 		public bool UsePlatformServiceAccountForAdSync
 		{
-			get { return _usePlatformServiceAccountForadSync; }
+			get { return _usePlatformServiceAccountForAdSync; }
 			set
 			{
-				SetProperty(ref _usePlatformServiceAccountForadSync, value);
+				SetProperty(ref _usePlatformServiceAccountForAdSync, value);
 				ValidateModelProperty(AdSyncUser, nameof(AdSyncUser));
 				ValidateModelProperty(AdSyncUserValidationModel, nameof(AdSyncUserValidationModel));
 			}
