@@ -42,7 +42,7 @@ namespace ConfigMgrPortalInstaller.Behaviors
 
         #endregion
 
-        #region FroC search category
+        #region AD search type
 
         /// <summary>
         /// Put into objectCategory in the filter. The default is Group. For User, a "DOMAIN\name"
@@ -153,7 +153,7 @@ namespace ConfigMgrPortalInstaller.Behaviors
 
                 _searchExecuting = true;
                 // The task wraps an async lambda as an Action, so this await ends at the lambda's
-                // first yield. Searches are kept from overlapping by _sslim.
+                // first yield. Searches are kept from overlapping by _searchSemaphore.
                 task.Start();
                 await task;
                 _searchExecuting = false;
@@ -176,7 +176,7 @@ namespace ConfigMgrPortalInstaller.Behaviors
         /// <summary>
         /// Lets one directory search run at a time.
         /// </summary>
-        private SemaphoreSlim _sslim = new SemaphoreSlim(1);
+        private SemaphoreSlim _searchSemaphore = new SemaphoreSlim(1);
         private void AssociatedObject_KeyUp(object sender, KeyEventArgs e)
         {
          
@@ -204,7 +204,7 @@ namespace ConfigMgrPortalInstaller.Behaviors
                 // Created unstarted. It runs only if it is still the newest when the timer fires.
                 var task = new Task(async () =>
                 {
-                    await _sslim.WaitAsync();
+                    await _searchSemaphore.WaitAsync();
                     Extensions.RunOnUI(() =>
                     {
                         IsSearching = true;
@@ -251,15 +251,15 @@ namespace ConfigMgrPortalInstaller.Behaviors
                                 for (int k = 0; k < resultsLocal.Count; k++)
                                 {
                                     var result = resultsLocal[k];
-                                    var ressids = result.Properties["objectsid"];
-                                    var ssid = (byte[])ressids[0];
+                                    var objectSids = result.Properties["objectsid"];
+                                    var sidBytes = (byte[])objectSids[0];
 
                                     // The binary objectSid is turned into its account name. A SID
                                     // that cannot be translated throws, and the catch below then
                                     // shows an empty list.
-                                    var rsid = new SecurityIdentifier(ssid, 0);
+                                    var sid = new SecurityIdentifier(sidBytes, 0);
 
-                                    var ntAccount = (NTAccount)rsid.Translate(typeof(NTAccount));
+                                    var ntAccount = (NTAccount)sid.Translate(typeof(NTAccount));
                                     results.Add(ntAccount.ToString());
                                 }
 
@@ -323,7 +323,7 @@ namespace ConfigMgrPortalInstaller.Behaviors
                     }
                     // Reached on both the success path and the catch path, so the next search can
                     // run.
-                    _sslim.Release();
+                    _searchSemaphore.Release();
                 });
 
                 QueueSearchTask(task, Delay);

@@ -63,7 +63,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
         public async void WriteToLogFile(string message)
         {
             // Don't try to write to the log simulatanously
-            await _slim.WaitAsync();
+            await _logFileSemaphore.WaitAsync();
 
             try
             {
@@ -83,7 +83,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
             finally
             {
                 // Released in finally so a failed write can't leave later writes waiting forever.
-                _slim.Release();
+                _logFileSemaphore.Release();
             }
         }
 
@@ -163,7 +163,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
         /// <summary>
         /// One slot, so log appends run one at a time.
         /// </summary>
-        private readonly SemaphoreSlim _slim = new SemaphoreSlim(1);
+        private readonly SemaphoreSlim _logFileSemaphore = new SemaphoreSlim(1);
 
         /// <summary>
         /// The script event handlers run on pool threads; this keeps their updates of Warnings and
@@ -189,7 +189,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
         private string _detailTooltip;
         private string _paragraphSettings;
         private bool _clearButton;
-        private bool _hideInstallMethod;
+        private bool _installMethod;
         private bool _importSettings;
         private bool _checkboxSettings;
         private bool _anySelectedSettings;
@@ -884,8 +884,8 @@ namespace ConfigMgrPortalInstaller.ViewModels
 
         public bool InstallMethod
         {
-            get { return _hideInstallMethod; }
-            set { SetProperty(ref _hideInstallMethod, value); }
+            get { return _installMethod; }
+            set { SetProperty(ref _installMethod, value); }
         }
 
         public bool ImportSettings
