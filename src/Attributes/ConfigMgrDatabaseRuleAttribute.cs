@@ -19,7 +19,7 @@ namespace ConfigMgrPortalInstaller.Attributes
 
                     // The site server must be listed in Sites; a zero count falls through to the
                     // final false.
-                    var result = (int)ExecuteScalar(query, new SqlParameter("@siteServer", (object)parameters.ConfigMgrSiteServer ?? String.Empty));
+                    var result = (int)ExecuteScalar(query, new SqlParameter("@siteServer", parameters.ConfigMgrSiteServer ?? String.Empty));
 
                     if (result > 0)
                         return true;

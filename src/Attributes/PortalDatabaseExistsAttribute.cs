@@ -23,7 +23,7 @@ namespace ConfigMgrPortalInstaller.Attributes
 
             try
             {
-                var reader = GetReader(query, new SqlParameter("@databaseName", (object)DatabaseName ?? String.Empty));
+                var reader = GetReader(query, new SqlParameter("@databaseName", DatabaseName ?? String.Empty));
                 
 
                 // When no row comes back the loop never runs, and the method reaches the final

@@ -24,7 +24,7 @@ namespace ConfigMgrPortalInstaller.Attributes
 
                 try
                 {
-                    var reader = GetReader(query, new SqlParameter("@siteCode", (object)siteCode ?? String.Empty));
+                    var reader = GetReader(query, new SqlParameter("@siteCode", siteCode ?? String.Empty));
 
                     while (reader.Read())
                     {

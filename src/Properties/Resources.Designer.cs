@@ -24,8 +24,7 @@ namespace ConfigMgrPortalInstaller.Properties
 			{
 				if (object.ReferenceEquals(resourceMan, null))
 				{
-					ResourceManager b = new ResourceManager("ConfigMgrPortalInstaller.Properties.Resources", typeof(Resources).Assembly);
-					resourceMan = b;
+					resourceMan = new ResourceManager("ConfigMgrPortalInstaller.Properties.Resources", typeof(Resources).Assembly);
 				}
 				return resourceMan;
 			}

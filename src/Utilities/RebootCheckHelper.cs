@@ -69,7 +69,7 @@ namespace ConfigMgrPortalInstaller.Utilities
     private static RegistryKey GetSubKey(string key)
     {
       using RegistryKey regKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
-      return regKey.OpenSubKey(string.Format(@"{0}", key));
+      return regKey.OpenSubKey(key);
     }
   }
 }

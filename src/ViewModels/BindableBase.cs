@@ -235,8 +235,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
 
                 List<AsyncValidationAttribute> validationAttributes =
                        propertyInfo.GetCustomAttributes( true )
-                            .OfType<AsyncValidationAttribute>()
-                            .Select( validationAttribute => validationAttribute ).ToList();
+                            .OfType<AsyncValidationAttribute>().ToList();
 
                 RaiseErrorsChanged( propertyName );
 

@@ -611,8 +611,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
                     {
                         WriteToLogFile($"Loading existing setup parameters from {loadLocation}");
                         var data = File.ReadAllText(loadLocation);
-                        var savedParameters = JsonConvert.DeserializeObject<ScriptParametersViewModel>(data);
-                        ScriptParams = savedParameters;
+                        ScriptParams = JsonConvert.DeserializeObject<ScriptParametersViewModel>(data);
                     }
                     else
                     {
@@ -708,8 +707,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
         {
             try
             {
-                var hasAccess = HasInternetAccess();
-                return hasAccess && !CreatingOfflinePackage;
+                return HasInternetAccess() && !CreatingOfflinePackage;
             }
             catch { return false; }
         }
@@ -792,10 +790,9 @@ namespace ConfigMgrPortalInstaller.ViewModels
             {
                 WriteToLogFile($"Executing PowerShell script 'InstallCMPortal.ps1'.");
                 PowershellService powershellService = GetPowerShellServiceInstance();
-                string scriptName = "InstallCMPortal";
                 // The arguments come from the current ScriptParams, so everything entered in the
                 // wizard is passed to the script.
-                var results = await powershellService.ExecutePS(Path.GetFullPath(scriptName), ScriptParams.ResolvePowershellArgumentList().ToArray());
+                var results = await powershellService.ExecutePS(Path.GetFullPath("InstallCMPortal"), ScriptParams.ResolvePowershellArgumentList().ToArray());
                 ScriptOutput = results + "\r\n" + ScriptOutput;
 
                 // Success versus SuccessWithWarnings depends only on whether a warning or error event

@@ -1307,8 +1307,7 @@ namespace ConfigMgrPortalInstaller.ViewModels
 		/// </summary>
 		public IList<KeyValuePair<string, object>> ResolvePowershellArgumentList()
 		{
-			var arguments = PsParameterAttribute.ResolveArgumentList(this).ToList();
-			return arguments;
+			return PsParameterAttribute.ResolveArgumentList(this).ToList();
 		}
 
 
